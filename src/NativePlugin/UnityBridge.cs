@@ -4,8 +4,10 @@ using UnityEngine;
 using UnityEngine.Events;
 
 namespace Plugins.NativePlugin {
-    public class NativePluginEditor : NativePlugin {
-        public NativePluginEditor(string gameObjectName) : base(gameObjectName) { }
+    public class NativePluginEditorStub : NativePlugin {
+        public NativePluginEditorStub(string gameObjectName) : base(gameObjectName) { }
+
+        public override void Init() { }
 
         public override void PresentLocalNotificationNow(string title, string text) { }
         public override void ScheduleLocalNotification(string title, string text, int delay) { }
@@ -318,7 +320,7 @@ namespace Plugins.NativePlugin {
 
         /// <summary>
         /// First access creates a GameObject named "UnityBridge" carrying this component and hands
-        /// its name to the implementation. That is the editor stub in the editor and the Android
+        /// its name to the implementation. That is the editor stub in the editor, the iOS, macOS or WebGL bridge on those players and the Android
         /// bridge everywhere else.
         /// </summary>
         private static NativePlugin Instance {
@@ -328,6 +330,12 @@ namespace Plugins.NativePlugin {
                     gameObject.AddComponent<UnityBridge>();                    
                     if (Application.isEditor) {                          
                         _instance = new NativePluginEditor(gameObject.gameObject.name);
+                    } else if (Application.platform == RuntimePlatform.IPhonePlayer) {
+                        _instance = new NativePluginIOS(gameObject.gameObject.name);
+                    } else if (Application.platform == RuntimePlatform.OSXPlayer) {
+                        _instance = new NativePluginMacOS(gameObject.gameObject.name);
+                    } else if (Application.platform == RuntimePlatform.WebGLPlayer) {
+                        _instance = new NativePluginWebGL(gameObject.gameObject.name);
                     } else {
                         _instance = new NativePluginAndroid(gameObject.gameObject.name);
                     }
@@ -486,6 +494,7 @@ namespace Plugins.NativePlugin {
         }
 
         public static void InitFb(string appId) {
+            Instance.InitFb(appId);
         }
 
         public static void AuthorizeFb(string scope) {
