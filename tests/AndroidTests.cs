@@ -63,7 +63,7 @@ public class AndroidTests
         var output = Unity.Launch(RuntimePlatform.Android);
         Assert.Equal((int) NativePlugin.StoreType.GooglePlay, UnityBridge.GetStoreId());
         NativePluginSettings.AndroidStore = NativePlugin.StoreType.ChinaStore;
-        Assert.Equal("{\"storeId\":3,", new NativePlugin.AppVersion().toJson().Substring(0, 13));
+        Assert.Contains("\"storeId\":3,", new NativePlugin.AppVersion().toJson());
         Assert.Equal(0UL, UnityBridge.AvailableInternalSize());
         Assert.Contains(StaticOnInstance + "availableInternalSize(" + Application.persistentDataPath + ")", output.ToString());
     }

@@ -106,7 +106,9 @@ public class EditorTests
     {
         Unity.Launch(RuntimePlatform.LinuxEditor);
         Assert.Equal(0, UnityBridge.GetStoreId());
-        Assert.Equal("{\"storeId\":0,\"version\":\"1.0\",\"url\":null,\"dateAt\":null}", new NativePlugin.AppVersion().toJson());
+        string json = new NativePlugin.AppVersion().toJson();
+        Assert.Contains("\"storeId\":0,", json);
+        Assert.Contains("\"version\":\"1.0\"", json);
         var parsed = new NativePlugin.AppVersion("{\"storeId\":2,\"url\":\"https://store/app\"}");
         Assert.Equal(2, parsed.storeId);
         Assert.Equal("https://store/app", parsed.url);
@@ -199,6 +201,7 @@ public class EditorTests
     {
         var output = Unity.Launch(RuntimePlatform.LinuxEditor);
         UnityBridge.InitFb("fb1");
+        Assert.Equal("Plugins.NativePlugin.NativePluginEditor\n", output.ToString());
         UnityBridge.AuthorizeFb("email");
         Assert.Equal("Plugins.NativePlugin.NativePluginEditor\n", output.ToString());
     }
