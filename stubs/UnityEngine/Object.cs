@@ -28,12 +28,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-
-        public HeaderAttribute(string header)
-        {
-            this.header = header;
-        }
+        public HeaderAttribute(string header) { }
     }
 
     public class Component : Object
@@ -66,8 +61,6 @@ namespace UnityEngine
         {
             this.task = task;
         }
-
-        public bool isDone => task.IsCompleted;
     }
 
     public class GameObject : Object
