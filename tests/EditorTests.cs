@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Plugins.NativePlugin;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -18,6 +19,8 @@ public class EditorTests
         Assert.NotSame(before, bridge);
         Assert.NotNull(bridge.GetComponent<UnityBridge>());
         Assert.Contains("Plugins.NativePlugin.NativePluginEditor\n", output.ToString());
+        SceneManager.LoadScene("Level2");
+        Assert.Same(bridge, GameObject.Find("UnityBridge"));
     }
 
     [Fact]

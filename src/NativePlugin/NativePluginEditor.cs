@@ -40,30 +40,30 @@ namespace Plugins.NativePlugin
 
         public override void InitStore(string json)
         {
-            UnityBridge.onStoreInitializeFailed.Invoke();
+            UnityBridge.onStoreInitializeFailed?.Invoke();
         }
 
         public override void InitiatePurchase(string productId)
         {
-            UnityBridge.onPurchaseFailed.Invoke("stub");
+            UnityBridge.onPurchaseFailed?.Invoke("stub");
         }
 
         [System.Obsolete("Deprecated", true)]
         public override void RestorePurchase(string productId)
         {
             // The argument is null, not an empty array, so handlers must cope with null.
-            UnityBridge.onPurchaseRestored.Invoke(null);
+            UnityBridge.onPurchaseRestored?.Invoke(null);
         }
 
         public override void RestoreNonConsumablePurchases()
         {
             // An empty array means "nothing to restore", and the restore flow still finishes.
-            UnityBridge.onPurchasesNonConsumableRestored.Invoke(new NativePlugin.Purchase[0]);
+            UnityBridge.onPurchasesNonConsumableRestored?.Invoke(new NativePlugin.Purchase[0]);
         }
 
         public override void GetNextConsumablePurchase(string previousSku, string previousToken)
         {
-            UnityBridge.onPurchaseGetNextFailed.Invoke("stub");
+            UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
 
         public override int GetStoreId()
@@ -78,17 +78,17 @@ namespace Plugins.NativePlugin
 
         public override void ShowAppUpdateDialog()
         {
-            UnityBridge.onAppUpdateResult.Invoke();
+            UnityBridge.onAppUpdateResult?.Invoke();
         }
 
         public override void InitVk(string appId, string scope)
         {
-            UnityBridge.onVkInitialized.Invoke("stub");
+            GameObject.Find(gameObjectName).SendMessage("OnVkInitialized", "stub");
         }
 
         public override void AuthorizeVk()
         {
-            UnityBridge.onVkAuthorizeFailed.Invoke();
+            UnityBridge.onVkAuthorizeFailed?.Invoke();
         }
         
         public override string GetAccessTokenVk()
@@ -110,17 +110,17 @@ namespace Plugins.NativePlugin
 
         public override void AppRequestVk(string type, string userId, string text, string key)
         {
-            UnityBridge.onVkRequestResult.Invoke(string.Empty);
+            UnityBridge.onVkRequestResult?.Invoke(string.Empty);
         }
 
         public override void JoinGroupVk(string groupId)
         {
-            UnityBridge.onVkGroupJoined.Invoke();
+            UnityBridge.onVkGroupJoined?.Invoke();
         }
 
         public override void ConnectGameService()
         {
-            UnityBridge.onGameServiceConnectFailed.Invoke("stub");
+            UnityBridge.onGameServiceConnectFailed?.Invoke("stub");
         }
 
         public override void DisconnectGameService()

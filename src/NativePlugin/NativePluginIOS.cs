@@ -141,7 +141,7 @@ namespace Plugins.NativePlugin
         {
             // Paging through consumables is not bridged here. Callers always get the failure
             // callback right away.
-            UnityBridge.onPurchaseGetNextFailed.Invoke("stub");
+            UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
 
         public override int GetStoreId()

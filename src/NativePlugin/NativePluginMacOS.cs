@@ -44,7 +44,7 @@ namespace Plugins.NativePlugin
 
         public override void InitStore(string json)
         {
-            UnityBridge.onStoreInitializeFailed.Invoke();
+            UnityBridge.onStoreInitializeFailed?.Invoke();
         }
         
         public override void InitiatePurchase(string productId)
@@ -60,12 +60,12 @@ namespace Plugins.NativePlugin
         public override void RestoreNonConsumablePurchases()
         {
             // An empty result rather than a failure, so restore flows finish normally.
-            UnityBridge.onPurchasesNonConsumableRestored.Invoke(new NativePlugin.Purchase[0]);
+            UnityBridge.onPurchasesNonConsumableRestored?.Invoke(new NativePlugin.Purchase[0]);
         }
 
         public override void GetNextConsumablePurchase(string previousSku, string previousToken)
         {
-            UnityBridge.onPurchaseGetNextFailed.Invoke("stub");
+            UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
 
         public override int GetStoreId()
@@ -84,7 +84,7 @@ namespace Plugins.NativePlugin
 
         public override void InitVk(string appId, string scope)
         {
-            UnityBridge.onVkInitialized.Invoke("stub");
+            UnityBridge.onVkInitialized?.Invoke("stub");
         }
 
         public override void AuthorizeVk()
@@ -134,12 +134,12 @@ namespace Plugins.NativePlugin
         {
             // Reports success without recording anything, and increments are treated as unlocks
             // too.
-            UnityBridge.onAchievementUnlocked.Invoke();
+            UnityBridge.onAchievementUnlocked?.Invoke();
         }
 
         public override void IncrementAchievementGameService(string achievementId, int stepId)
         {
-            UnityBridge.onAchievementUnlocked.Invoke();
+            UnityBridge.onAchievementUnlocked?.Invoke();
         }
 
         public override void ShowAchievementsUIGameService()

@@ -19,7 +19,7 @@ namespace Plugins.NativePlugin {
         /// directly rather than OnStoreInitializeFailed, so products is not reset here.
         /// </summary>
         public override void InitStore(string json) {
-            UnityBridge.onStoreInitializeFailed();
+            UnityBridge.onStoreInitializeFailed?.Invoke();
         }
 
         public override void InitiatePurchase(string productId) {}
@@ -30,14 +30,14 @@ namespace Plugins.NativePlugin {
         /// Reports an empty restore list instead of staying silent, so restore flows finish.
         /// </summary>
         public override void RestoreNonConsumablePurchases() {
-            UnityBridge.onPurchasesNonConsumableRestored(new Purchase[0]);
+            UnityBridge.onPurchasesNonConsumableRestored?.Invoke(new Purchase[0]);
         }
         /// <summary>
         /// Always fails with "stub", so a caller stepping through consumable purchases stops after
         /// its first request.
         /// </summary>
         public override void GetNextConsumablePurchase(string previousSku, string previousToken) {
-            UnityBridge.onPurchaseGetNextFailed("stub");
+            UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
         public override int GetStoreId() { return 0; }
         /// <summary>
@@ -45,7 +45,7 @@ namespace Plugins.NativePlugin {
         /// </summary>
         public override ulong AvailableInternalSize() { return ulong.MaxValue; }
         public override void ShowAppUpdateDialog() {
-            UnityBridge.onAppUpdateResult();
+            UnityBridge.onAppUpdateResult?.Invoke();
         }
 
         /// <summary>
@@ -53,10 +53,10 @@ namespace Plugins.NativePlugin {
         /// empty result and group joins always succeed.
         /// </summary>
         public override void InitVk(string appId, string scope) {
-            UnityBridge.onVkInitialized("stub");
+            GameObject.Find(gameObjectName).SendMessage("OnVkInitialized", "stub");
         }
         public override void AuthorizeVk() {
-            UnityBridge.onVkAuthorizeFailed();
+            UnityBridge.onVkAuthorizeFailed?.Invoke();
         }
         /// <summary>
         /// The keys must match the fields JsonUtility fills in NativePlugin.AccessToken when
@@ -68,10 +68,10 @@ namespace Plugins.NativePlugin {
         public override void LogoutVk() {}
         public override bool IsLoggedInVk() { return false; }
         public override void AppRequestVk(string type, string userId, string text, string key) {
-            UnityBridge.onVkRequestResult(string.Empty);
+            UnityBridge.onVkRequestResult?.Invoke(string.Empty);
         }
         public override void JoinGroupVk(string groupId) {
-            UnityBridge.onVkGroupJoined();
+            UnityBridge.onVkGroupJoined?.Invoke();
         }
         
         /// <summary>
@@ -139,7 +139,7 @@ namespace Plugins.NativePlugin {
             if (Application.absoluteURL.Contains("api.vk.com")) {
                 _initStore();
             } else {
-                UnityBridge.onStoreInitializeFailed();
+                UnityBridge.onStoreInitializeFailed?.Invoke();
             }
         }
         /// <summary>
@@ -153,10 +153,10 @@ namespace Plugins.NativePlugin {
         [Obsolete("Deprecated", true)]
         public override void RestorePurchase(string productId) { }
         public override void RestoreNonConsumablePurchases() {
-            UnityBridge.onPurchasesNonConsumableRestored(new Purchase[0]);
+            UnityBridge.onPurchasesNonConsumableRestored?.Invoke(new Purchase[0]);
         }
         public override void GetNextConsumablePurchase(string previousSku, string previousToken) {
-            UnityBridge.onPurchaseGetNextFailed("stub");
+            UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
         public override int GetStoreId() { return 0; }
         /// <summary>
@@ -168,14 +168,14 @@ namespace Plugins.NativePlugin {
         }
 
         public override void ShowAppUpdateDialog() {
-            UnityBridge.onAppUpdateResult();
+            UnityBridge.onAppUpdateResult?.Invoke();
         }
 
         public override void InitVk(string appId, string scope) {
-            UnityBridge.onVkInitialized("stub");
+            GameObject.Find(gameObjectName).SendMessage("OnVkInitialized", "stub");
         }
         public override void AuthorizeVk() {
-            UnityBridge.onVkAuthorizeFailed();
+            UnityBridge.onVkAuthorizeFailed?.Invoke();
         }
         public override string GetAccessTokenVk() {
             return string.Format("{{\"user_id\": \"{0}\", \"access_token\": \"{1}\"}}", string.Empty, string.Empty);
@@ -183,10 +183,10 @@ namespace Plugins.NativePlugin {
         public override void LogoutVk() {}
         public override bool IsLoggedInVk() { return false; }
         public override void AppRequestVk(string type, string userId, string text, string key) {
-            UnityBridge.onVkRequestResult(string.Empty);
+            UnityBridge.onVkRequestResult?.Invoke(string.Empty);
         }
         public override void JoinGroupVk(string groupId) {
-            UnityBridge.onVkGroupJoined();
+            UnityBridge.onVkGroupJoined?.Invoke();
         }
 
         public override void ConnectGameService() { }
@@ -328,6 +328,7 @@ namespace Plugins.NativePlugin {
                 if (_instance == null) {                        
                     GameObject gameObject = new GameObject("UnityBridge");                        
                     gameObject.AddComponent<UnityBridge>();                    
+                    DontDestroyOnLoad(gameObject);
                     if (Application.isEditor) {                          
                         _instance = new NativePluginEditor(gameObject.gameObject.name);
                     } else if (Application.platform == RuntimePlatform.IPhonePlayer) {
@@ -449,7 +450,7 @@ namespace Plugins.NativePlugin {
             if (isInitializedVk) {
                 Instance.AppRequestVk(type, userId, text, key);
             } else {
-                onVkRequestFailed("vksdk not initialized");
+                if (onVkRequestFailed != null) onVkRequestFailed("vksdk not initialized");
             }
         }
 
@@ -457,7 +458,7 @@ namespace Plugins.NativePlugin {
             if (isInitializedVk) {
                 Instance.JoinGroupVk(groupId);
             } else {
-                onVkGroupJoinFailed("vksdk not initialized");
+                if (onVkGroupJoinFailed != null) onVkGroupJoinFailed("vksdk not initialized");
             }
         }
 
@@ -594,7 +595,7 @@ namespace Plugins.NativePlugin {
         /// </summary>
         public void OnVkInitialized(string result){
             isInitializedVk = true;
-            onVkInitialized(result);
+            if (onVkInitialized != null) onVkInitialized(result);
         }
 
         /// <summary>
@@ -603,35 +604,35 @@ namespace Plugins.NativePlugin {
         /// </summary>
         public void OnVkInitializeFailed(string error){
             isInitializedVk = false;
-            onVkInitializeFailed(error);
+            if (onVkInitializeFailed != null) onVkInitializeFailed(error);
         }
 
         public void OnVkAuthorized(string json){
             NativePlugin.AccessToken accessToken = JsonUtility.FromJson<NativePlugin.AccessToken>(json);
-            onVkAuthorized(accessToken);
+            if (onVkAuthorized != null) onVkAuthorized(accessToken);
         }
 
         /// <summary>
         /// The error text is dropped because the delegate takes no arguments.
         /// </summary>
         public void OnVkAuthorizeFailed(string error){
-            onVkAuthorizeFailed();
+            if (onVkAuthorizeFailed != null) onVkAuthorizeFailed();
         }
 
         public void OnVkRequestResult(string result){
-            onVkRequestResult(result);
+            if (onVkRequestResult != null) onVkRequestResult(result);
         }
 
         public void OnVkRequestFailed(string error){
-            onVkRequestFailed(error);
+            if (onVkRequestFailed != null) onVkRequestFailed(error);
         }
 
         public void OnVkGroupJoined(){
-            onVkGroupJoined();
+            if (onVkGroupJoined != null) onVkGroupJoined();
         }
 
         public void OnVkGroupJoinFailed(string error){
-            onVkGroupJoinFailed(error);
+            if (onVkGroupJoinFailed != null) onVkGroupJoinFailed(error);
         }
 
         /// <summary>

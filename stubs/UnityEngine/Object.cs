@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: objects, components and the scene's GameObjects, with only what
-// the plug-in and the host's part (GameObject.Find, SendMessage) use.
+// the plug-in and the host's part (GameObject.Find, SendMessage, SceneManager.LoadScene) use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +12,14 @@ namespace UnityEngine
     public class Object
     {
         public string name { get; set; }
+
+        /// <summary>
+        /// Keeps the GameObject when SceneManager.LoadScene replaces the scene.
+        /// </summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            ((GameObject) target).keptOnLoad = true;
+        }
     }
 
     public class ScriptableObject : Object
@@ -67,6 +75,7 @@ namespace UnityEngine
     {
         private static readonly List<GameObject> scene = new List<GameObject>();
         private readonly List<Component> _components = new List<Component>();
+        internal bool keptOnLoad;
 
         public GameObject(string name)
         {
@@ -82,6 +91,14 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             lock (scene) return scene.FindLast(g => g.name == name);
+        }
+
+        /// <summary>
+        /// Destroys every GameObject but those kept with DontDestroyOnLoad.
+        /// </summary>
+        internal static void UnloadScene()
+        {
+            lock (scene) scene.RemoveAll(g => !g.keptOnLoad);
         }
 
         /// <summary>
@@ -124,6 +141,20 @@ namespace UnityEngine
                     method.Invoke(component, method.GetParameters().Length == 1 ? new[] { value } : null);
                 }
             }
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        /// <summary>
+        /// The new scene's own objects are not made; the old scene's are destroyed.
+        /// </summary>
+        public static void LoadScene(string sceneName)
+        {
+            GameObject.UnloadScene();
         }
     }
 }
