@@ -52,7 +52,7 @@ namespace Plugins.NativePlugin
         public override void RestorePurchase(string productId)
         {
             // The argument is null, not an empty array, so handlers must cope with null.
-            UnityBridge.onPurchaseRestored?.Invoke(null);
+            UnityBridge.onPurchaseRestored.Invoke(null);
         }
 
         public override void RestoreNonConsumablePurchases()
