@@ -330,15 +330,15 @@ namespace Plugins.NativePlugin {
                     gameObject.AddComponent<UnityBridge>();                    
                     DontDestroyOnLoad(gameObject);
                     if (Application.isEditor) {                          
-                        _instance = new NativePluginEditor(gameObject.gameObject.name);
+                        _instance = new NativePluginEditor(gameObject.name);
                     } else if (Application.platform == RuntimePlatform.IPhonePlayer) {
-                        _instance = new NativePluginIOS(gameObject.gameObject.name);
+                        _instance = new NativePluginIOS(gameObject.name);
                     } else if (Application.platform == RuntimePlatform.OSXPlayer) {
-                        _instance = new NativePluginMacOS(gameObject.gameObject.name);
+                        _instance = new NativePluginMacOS(gameObject.name);
                     } else if (Application.platform == RuntimePlatform.WebGLPlayer) {
-                        _instance = new NativePluginWebGL(gameObject.gameObject.name);
+                        _instance = new NativePluginWebGL(gameObject.name);
                     } else {
-                        _instance = new NativePluginAndroid(gameObject.gameObject.name);
+                        _instance = new NativePluginAndroid(gameObject.name);
                     }
                     Debug.Log(_instance);
                 }

@@ -41,7 +41,6 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
     }
 
     public class MonoBehaviour : Component
@@ -83,8 +82,6 @@ namespace UnityEngine
             lock (scene) scene.Add(this);
         }
 
-        public GameObject gameObject => this;
-
         /// <summary>
         /// The newest GameObject of that name, or null.
         /// </summary>
@@ -108,7 +105,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component
         {
             T component = Activator.CreateInstance<T>();
-            component.gameObject = this;
             foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
                 Type type = field.FieldType;
