@@ -642,7 +642,7 @@ namespace Plugins.NativePlugin {
             Debug.Log("OnGameServiceConnected json [" + json + "]" );     
             NativePlugin.Player player = JsonUtility.FromJson<NativePlugin.Player>(json);
             if (onGameServiceConnected != null) {
-                onGameServiceConnected(JsonUtility.FromJson<NativePlugin.Player>(json));            
+                onGameServiceConnected(player);            
             }
         }
 
