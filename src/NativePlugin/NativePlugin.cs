@@ -165,7 +165,7 @@ namespace Plugins.NativePlugin
         public abstract void UnlockAchievementGameService(string achievementId);
         public abstract void IncrementAchievementGameService(string achievementId, int stepId);
         public abstract void ShowAchievementsUIGameService();
-        public abstract void SubmitScoreGameService(string achievementId, long score);
+        public abstract void SubmitScoreGameService(string leaderboardId, long score);
         public abstract void ShowLeaderboardUIGameService(string leaderboardId);
         public abstract string GetPlayerGameService();
         public abstract void InitFb(string appId);

@@ -213,14 +213,14 @@ namespace Plugins.NativePlugin {
     /// delegate.
     /// </summary>
     public class UnityBridge : MonoBehaviour {
-        public delegate void OnStoreInitializedDelegate(NativePlugin.Purchase[] unconsumeProducts);
+        public delegate void OnStoreInitializedDelegate(NativePlugin.Purchase[] unconsumedPurchases);
         public delegate void OnStoreInitializeFailedDelegate();
         public delegate void OnPurchaseProcessingResultDelegate(NativePlugin.Purchase purchase);
         public delegate void OnPurchaseFailedDelegate(string error);
         public delegate void OnPurchaseHackedDelegate(string error);
         public delegate void OnPurchaseGetNextResultDelegate(NativePlugin.Purchase purchase);
         public delegate void OnPurchaseGetNextFailedDelegate(string error);
-        public delegate void OnPurchaseRestoredDelegate(string prodictId);
+        public delegate void OnPurchaseRestoredDelegate(string productId);
         public delegate void OnPurchasesNonConsumableRestoredDelegate(NativePlugin.Purchase[] purchases);
         public delegate void OnPurchaseRestoreFailedDelegate(string error);
 
