@@ -54,12 +54,12 @@ namespace Plugins.NativePlugin
 
         public override void InitStore(string json)
         {
-            var parser = JsonUtility.FromJson<ProductIds>(json);
+            var productIds = JsonUtility.FromJson<ProductIds>(json);
             // Android takes consumable and non-consumable ids as two separate arrays. Subscription
             // ids match neither filter and are never sent. For example, ids [a:NonConsumable,
             // b:Consumable, c:Subscription] give nc=[a] and c=[b].
-            var nc = parser.ids.Where(z => z.type == ProductType.NonConsumable).Select(z => z.id).ToArray();
-            var c = parser.ids.Where(z => z.type == ProductType.Consumable).Select(z => z.id).ToArray();
+            var nc = productIds.ids.Where(z => z.type == ProductType.NonConsumable).Select(z => z.id).ToArray();
+            var c = productIds.ids.Where(z => z.type == ProductType.Consumable).Select(z => z.id).ToArray();
             // Called as a static through the instance handle, so it dispatches to a static Java
             // method.
             instance.CallStatic("initStore", NativePluginSettings.PublicKey, nc, c);

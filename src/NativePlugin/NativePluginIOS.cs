@@ -113,10 +113,10 @@ namespace Plugins.NativePlugin
 
         public override void InitStore(string json)
         {
-            var parser = JsonUtility.FromJson<ProductIds>(json);
+            var productIds = JsonUtility.FromJson<ProductIds>(json);
             // The type field is dropped, and every product id, subscriptions included, goes over
             // as one flat list.
-            var iaps = parser.ids.Select(z => z.id).ToArray();
+            var iaps = productIds.ids.Select(z => z.id).ToArray();
             // Uses the shared secret from settings, where Android uses the public key.
             _initStore(gameObjectName, NativePluginSettings.SharedSecret, iaps);
         }
