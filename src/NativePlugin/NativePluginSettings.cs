@@ -185,7 +185,7 @@ namespace Plugins.NativePlugin {
         private static void DirtyEditor() {
 #if UNITY_EDITOR
             UnityEditor.EditorUtility.SetDirty(Instance);
-            UnityEditor.EditorUtility.SetDirty(UnityEditor.AssetDatabase.LoadAssetAtPath<NativePluginSettings>("Assets/Plugins/NativePlugin/Resources/" + SettingsAssetName + ".asset"));
+            UnityEditor.EditorUtility.SetDirty(UnityEditor.AssetDatabase.LoadAssetAtPath<NativePluginSettings>("Assets/" + SettingsPath + "/" + SettingsAssetName + SettingsAssetExtension));
             UnityEditor.AssetDatabase.SaveAssets();
 #endif
         }
