@@ -70,7 +70,7 @@ namespace Plugins.NativePlugin
 
         public override int GetStoreId()
         {
-            return 0;
+            return (int) StoreType.None;
         }
 
         public override ulong AvailableInternalSize()

@@ -39,7 +39,7 @@ namespace Plugins.NativePlugin {
         public override void GetNextConsumablePurchase(string previousSku, string previousToken) {
             UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
-        public override int GetStoreId() { return 0; }
+        public override int GetStoreId() { return (int) StoreType.None; }
         /// <summary>
         /// ulong.MaxValue, so any free-space check passes in the editor.
         /// </summary>
@@ -158,7 +158,7 @@ namespace Plugins.NativePlugin {
         public override void GetNextConsumablePurchase(string previousSku, string previousToken) {
             UnityBridge.onPurchaseGetNextFailed?.Invoke("stub");
         }
-        public override int GetStoreId() { return 0; }
+        public override int GetStoreId() { return (int) StoreType.None; }
         /// <summary>
         /// Reports zero free space, unlike the editor's ulong.MaxValue, so free-space checks fail
         /// in the browser.
