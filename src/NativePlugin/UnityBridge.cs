@@ -320,8 +320,8 @@ namespace Plugins.NativePlugin {
 
         /// <summary>
         /// First access creates a GameObject named "UnityBridge" carrying this component and hands
-        /// its name to the implementation. That is the editor stub in the editor, the iOS, macOS or WebGL bridge on those players and the Android
-        /// bridge everywhere else.
+        /// its name to the implementation. That is NativePluginEditor in the editor, the iOS, macOS or
+        /// WebGL bridge on those players and the Android bridge everywhere else.
         /// </summary>
         private static NativePlugin Instance {
             get {
